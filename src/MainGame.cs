@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Microsoft.Phone;
 using Microsoft.Devices.Sensors;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -13,13 +12,10 @@ using Microsoft.Xna.Framework.Media;
 
 using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.MobileCollidables;
-using BEPUphysics.MathExtensions;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
-using BEPUphysics.Settings;
 
 namespace Dice3D
 {
-    public enum EFrame : int { F_GAME, F_MENU, F_SCORES, F_STATISTICS, F_INFO };
     public enum EFlickState : int { FS_DEFAULT, FS_STARTED, FS_STOPPED, FS_INPROCESS };
     
     [Flags]
