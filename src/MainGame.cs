@@ -214,7 +214,7 @@ namespace Dice3D
             }
 
             // physics stuffies
-            BEPUSpace.Update((float)gameTime.TotalGameTime.TotalSeconds);
+            BEPUSpace.Update((float)gameTime.ElapsedGameTime.TotalSeconds);
 
             // score, stats
             GetScore();
