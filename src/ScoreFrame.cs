@@ -107,8 +107,8 @@ namespace Dice3D
         {
             MainGame mainGame = Game as MainGame;
 
-            // indexes[k] will hold the 1-based rank of the player in the k-th sorted slot; the tie
-            // pass below then reads it by original player position.
+            // indexes[k] will hold the 1-based number of the player in the k-th sorted slot; the
+            // rank pass below turns it into each player's rank by original player position.
             uint[] indexes = new uint[mainGame.Data.NoPlayers];
 
 
@@ -139,19 +139,12 @@ namespace Dice3D
              * w oparciu o ten index można ustalić miejsce każdego gracza 
              */
 
-            int m = Array.IndexOf(indexes, 1u);
-            // Walks ranks 2..N in order. A player whose score equals the previous rank's player
+            // Walks the sorted slots in order. A player whose score equals the previous slot's player
             // takes that rank, so ties share one number. Example: scores 50,50,30 give ranks
             // 1,1,3.
-            for (uint i = 1; i < mainGame.Data.NoPlayers; i++)
-            {
-                int n = Array.IndexOf(indexes, i + 1);
-                if (mainGame.Data.Players[n].Score == mainGame.Data.Players[m].Score)
-                {
-                    indexes[n] = indexes[m];
-                }
-                m = n;
-            }
+            uint[] ranks = new uint[mainGame.Data.NoPlayers];
+            for (uint i = 0; i < mainGame.Data.NoPlayers; i++)
+                ranks[indexes[i] - 1] = i > 0 && copyOfPLayers[i].Score == copyOfPLayers[i - 1].Score ? ranks[indexes[i - 1] - 1] : i + 1;
 
             StringBuilder playerSB = new StringBuilder();
             StringBuilder scoreSB = new StringBuilder();
@@ -165,7 +158,7 @@ namespace Dice3D
             {
                 playerSB.AppendLine("  " + (i + 1));
                 scoreSB.AppendLine(" " + mainGame.Data.Players[i].Score);
-                orderSB.AppendLine("   " + indexes[i]);
+                orderSB.AppendLine("   " + ranks[i]);
             }
 
             playerString = playerSB.ToString();

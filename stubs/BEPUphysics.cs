@@ -202,7 +202,9 @@ namespace BEPUphysics.Entities
             set
             {
                 position = value;
-                if (Body != null) Body.Position = Space.ToJitter(value);
+                if (Body == null) return;
+                Body.Position = Space.ToJitter(value);
+                Body.SetActivationState(true);
             }
         }
 
