@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
@@ -83,6 +84,21 @@ namespace Dice3D.Tests
             return false;
         }
 
+        /// <summary>The game screen, below the trial limit, dice free to be held, the sensor on and every die at rest.</summary>
+        public void Ready()
+        {
+            Do(g =>
+            {
+                g.Data.GUI.frame = EFrame.F_GAME;
+                g.Data.NoThrowsTrial = 0;
+                g.PromptMessageVisible = false;
+                g.Data.SetDiceLock(false);
+                g.Data.SetDiceLock(true);
+                g.Data.SetAccelerometer(true);
+            });
+            Assert.True(AllAtRest());
+        }
+
         public bool AllAtRest()
         {
             return WaitFor(g => Array.TrueForAll(g.Data.Dices, d => d.BEPUEntity.LinearMomentum.Length() <= 0.01f));
@@ -113,6 +129,12 @@ namespace Dice3D.Tests
             }
             Do(g => MouseTouch.Touch(TouchLocationState.Released, at));
             Frames(2);
+        }
+
+        /// <summary>The die that no other die covers from the camera.</summary>
+        public GameDice TopDie()
+        {
+            return Do(g => g.Data.Dices.OrderBy(d => d.BEPUEntity.Position.Z).Last());
         }
 
         /// <summary>Where a die shows on the screen.</summary>
