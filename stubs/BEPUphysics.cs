@@ -22,7 +22,6 @@ namespace BEPUphysics
     public class TimeStepSettings
     {
         public float TimeStepDuration = 1.0f / 60.0f;
-        public int MaximumTimeStepsPerFrame = 3;
     }
 
     public class ForceUpdater
@@ -32,7 +31,6 @@ namespace BEPUphysics
 
         public Vector3 Gravity
         {
-            get { return Space.FromJitter(world.Gravity); }
             set { world.Gravity = Space.ToJitter(value); }
         }
     }
@@ -45,6 +43,7 @@ namespace BEPUphysics
     public class Space
     {
         internal const float LengthScale = 0.1f;
+        const int maximumStepsPerUpdate = 3;
         readonly World world = new World();
         readonly List<Entity> entities = new List<Entity>();
         float timeSinceLastStep;
@@ -89,12 +88,12 @@ namespace BEPUphysics
 
         /// <summary>
         /// Takes as many steps of TimeStepDuration as the time given, with what is left carried over
-        /// to the next call, and no more than MaximumTimeStepsPerFrame at once.
+        /// to the next call, and no more than three at once.
         /// </summary>
         public void Update(float dt)
         {
             timeSinceLastStep += dt;
-            for (int i = 0; i < TimeStepSettings.MaximumTimeStepsPerFrame && timeSinceLastStep >= TimeStepSettings.TimeStepDuration; i++)
+            for (int i = 0; i < maximumStepsPerUpdate && timeSinceLastStep >= TimeStepSettings.TimeStepDuration; i++)
             {
                 timeSinceLastStep -= TimeStepSettings.TimeStepDuration;
                 lock (world)
@@ -159,7 +158,6 @@ namespace BEPUphysics.Entities
         readonly Vector3 size;
         float mass;
         Vector3 position;
-        Quaternion orientation = Quaternion.Identity;
         internal RigidBody Body { get; private set; }
 
         /// <summary>A mass of zero or less makes a body that is moved only by the game.</summary>
@@ -182,7 +180,6 @@ namespace BEPUphysics.Entities
             Body = world.CreateRigidBody();
             Body.AddShape(new BoxShape(size.X * Space.LengthScale, size.Y * Space.LengthScale, size.Z * Space.LengthScale));
             Body.Position = Space.ToJitter(position);
-            Body.Orientation = new JQuaternion(orientation.X, orientation.Y, orientation.Z, orientation.W);
             Body.Tag = this;
             if (mass > 0) Body.SetMassInertia(mass);
             else Body.MotionType = MotionType.Static;
@@ -190,8 +187,6 @@ namespace BEPUphysics.Entities
 
         internal void RemoveFrom(World world)
         {
-            position = Position;
-            orientation = Orientation;
             world.Remove(Body);
             Body = null;
         }
@@ -212,7 +207,7 @@ namespace BEPUphysics.Entities
         {
             get
             {
-                if (Body == null) return orientation;
+                if (Body == null) return Quaternion.Identity;
                 JQuaternion q = Body.Orientation;
                 return new Quaternion(q.X, q.Y, q.Z, q.W);
             }
@@ -232,7 +227,6 @@ namespace BEPUphysics.Entities
 
         public Vector3 AngularVelocity
         {
-            get { return Body == null || !Body.IsActive ? Vector3.Zero : new Vector3(Body.AngularVelocity.X, Body.AngularVelocity.Y, Body.AngularVelocity.Z); }
             set { if (Body != null) Body.AngularVelocity = new JVector(value.X, value.Y, value.Z); }
         }
 

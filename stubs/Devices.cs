@@ -24,14 +24,12 @@ namespace Microsoft.Devices.Sensors
         public AccelerometerReadingEventArgs(double x, double y, double z)
         {
             X = x; Y = y; Z = z;
-            Timestamp = DateTimeOffset.Now;
         }
 
         /// <summary>Acceleration in g along each axis of the phone.</summary>
         public double X { get; private set; }
         public double Y { get; private set; }
         public double Z { get; private set; }
-        public DateTimeOffset Timestamp { get; private set; }
     }
 
     public class Accelerometer

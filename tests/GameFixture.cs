@@ -48,8 +48,10 @@ namespace Dice3D.Tests
 
             public override void Update(GameTime gameTime)
             {
+                // Only the work handed in before this frame runs now, so each call waits a frame of its own.
                 Action action;
-                while (fixture.work.TryDequeue(out action)) action();
+                for (int count = fixture.work.Count; count > 0 && fixture.work.TryDequeue(out action); count--)
+                    action();
             }
         }
 
