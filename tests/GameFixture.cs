@@ -150,8 +150,11 @@ namespace Dice3D.Tests
             });
         }
 
-        /// <summary>What the game writes to the console while an action runs and a while after.</summary>
-        public string Console(Action action, int frames = 15)
+        /// <summary>
+        /// What the game writes to the console while an action runs, until the awaited text shows
+        /// (the message box answers on another thread) and half a second after.
+        /// </summary>
+        public string Console(Action action, string awaited)
         {
             TextWriter original = System.Console.Out;
             StringWriter output = new StringWriter();
@@ -159,7 +162,8 @@ namespace Dice3D.Tests
             try
             {
                 action();
-                Frames(frames);
+                WaitFor(g => output.ToString().Contains(awaited), 10);
+                Frames(15);
             }
             finally
             {

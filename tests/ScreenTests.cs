@@ -180,7 +180,7 @@ namespace Dice3D.Tests
         public void InTrialTheInfoScreenOpensTheStore()
         {
             fixture.Tap(InfoButton);
-            string output = fixture.Console(() => fixture.Tap(InfoStore));
+            string output = fixture.Console(() => fixture.Tap(InfoStore), "store page");
             Assert.Contains("store page", output);
             Assert.Equal(EFrame.F_INFO, fixture.Do(g => g.Data.GUI.frame));
         }
@@ -201,7 +201,7 @@ namespace Dice3D.Tests
                 fixture.Do(g => { g.Data.NoThrowsTrial = 31; g.PromptMessageVisible = false; });
                 fixture.Flick();
                 fixture.Flick();
-            }, 30);
+            }, "store page");
 
             Assert.Single(output.Split('\n'), l => l.Contains("Trial version"));
             Assert.Single(output.Split('\n'), l => l.Contains("store page"));
