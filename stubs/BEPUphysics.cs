@@ -11,7 +11,6 @@ using Jitter2.LinearMath;
 using Microsoft.Xna.Framework;
 using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.MobileCollidables;
-using BEPUphysics.CollisionTests;
 using BEPUphysics.Entities;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using ContactData = BEPUphysics.CollisionTests.ContactData;

@@ -113,11 +113,6 @@ namespace Dice3D.Tests
             Frames(2);
         }
 
-        public void Tap(Rectangle area)
-        {
-            Tap(new Vector2(area.Center.X, area.Center.Y));
-        }
-
         /// <summary>A drag over the table that ends with a move of (30, -40) pixels a frame.</summary>
         public void Flick()
         {
