@@ -2,7 +2,6 @@
 // physics handed to Jitter2. The game's world is large (dice of 60 to 110 units, gravity 98.1), so
 // lengths are scaled by LengthScale on their way into Jitter2 and back; times and masses are not.
 using System;
-using System.Collections.Generic;
 using Jitter2;
 using Jitter2.Collision;
 using Jitter2.Collision.Shapes;
@@ -44,7 +43,6 @@ namespace BEPUphysics
         internal const float LengthScale = 0.1f;
         const int maximumStepsPerUpdate = 3;
         readonly World world = new World();
-        readonly List<Entity> entities = new List<Entity>();
         float timeSinceLastStep;
         bool contactsToRead;
 
@@ -70,19 +68,13 @@ namespace BEPUphysics
         public void Add(Entity entity)
         {
             lock (world)
-            {
                 entity.AddTo(world);
-                entities.Add(entity);
-            }
         }
 
         public void Remove(Entity entity)
         {
             lock (world)
-            {
-                entities.Remove(entity);
                 entity.RemoveFrom(world);
-            }
         }
 
         /// <summary>
@@ -122,12 +114,13 @@ namespace BEPUphysics
         /// <summary>Each contact point that this step made is told to both bodies that it joins.</summary>
         void RaiseContactsCreated()
         {
-            foreach (Entity entity in entities)
+            foreach (RigidBody body in world.RigidBodies)
             {
-                if (entity.Body == null) continue;
-                foreach (Arbiter arbiter in entity.Body.Contacts)
+                Entity entity = body.Tag as Entity;
+                if (entity == null) continue;
+                foreach (Arbiter arbiter in body.Contacts)
                 {
-                    Entity other = (arbiter.Body1 == entity.Body ? arbiter.Body2 : arbiter.Body1).Tag as Entity;
+                    Entity other = (arbiter.Body1 == body ? arbiter.Body2 : arbiter.Body1).Tag as Entity;
                     if (other == null) continue;
                     ref JitterContacts data = ref arbiter.Handle.Data;
                     RaiseIfNew(entity, other, arbiter, data.UsageMask & JitterContacts.MaskContact0, ref data.Contact0);
