@@ -113,11 +113,15 @@ namespace Dice3D
         }
 
         /// <summary>
-        /// Reads in exactly the order Save writes; on a missing or short file the catch keeps
-        /// whatever values were set before.
+        /// Reads in exactly the order Save writes; on a missing, short or bad file the catch puts
+        /// back the counts, the current player, the players and the dice size set before, so the
+        /// counts match the arrays again.
         /// </summary>
         public void Load()
         {            
+            uint noPlayers = NoPlayers, noDices = NoDices, currentPlayer = CurrentPLayer;
+            Player[] players = Players;
+            float diceSize = DiceSize;
             using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 try
@@ -153,6 +157,11 @@ namespace Dice3D
                 }
                 catch 
                 {
+                    NoPlayers = noPlayers;
+                    NoDices = noDices;
+                    CurrentPLayer = currentPlayer;
+                    Players = players;
+                    DiceSize = diceSize;
                 }
             }
         }

@@ -150,12 +150,13 @@ namespace Dice3D
                 Vector3 localMin = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
                 foreach (ModelMeshPart meshPart in mesh.MeshParts)
                 {
-                    // Reads raw vertex bytes and takes the first 12 bytes of each vertex as X,Y,Z
-                    // floats, so position must be the first element of the vertex declaration.
+                    // Reads the part's own raw vertex bytes, from its vertex offset in the shared
+                    // buffer, and takes the first 12 bytes of each vertex as X,Y,Z floats, so position
+                    // must be the first element of the vertex declaration.
                     int stride = meshPart.VertexBuffer.VertexDeclaration.VertexStride;
 
                     byte[] vertexData = new byte[stride * meshPart.NumVertices];
-                    meshPart.VertexBuffer.GetData(vertexData);
+                    meshPart.VertexBuffer.GetData(meshPart.VertexOffset * stride, vertexData, 0, vertexData.Length, sizeof(byte));
 
                     Vector3 vertPos = new Vector3();
                     for (int i = 0; i < vertexData.Length; i += stride)

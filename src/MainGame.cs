@@ -213,12 +213,16 @@ namespace Dice3D
                 else FlickTest(gameTime);
             }
 
-            // physics stuffies
-            BEPUSpace.Update((float)gameTime.ElapsedGameTime.TotalSeconds);
+            // physics stuffies; the sensor thread pushes the dice and sets shakingState under the
+            // same lock, so it never does so in the middle of a step or of counting a throw.
+            lock (BEPUSpace)
+            {
+                BEPUSpace.Update((float)gameTime.ElapsedGameTime.TotalSeconds);
 
-            // score, stats
-            GetScore();
-            UpdateStatistics(gameTime);
+                // score, stats
+                GetScore();
+                UpdateStatistics(gameTime);
+            }
             
             base.Update(gameTime);
         }
@@ -384,20 +388,24 @@ namespace Dice3D
                     accelerometerVector.X * accelerometerFactor,
                     accelerometerVector.Y * accelerometerFactor,
                     (float)-100);
-                for (int i = 0; i < Data.Dices.Length; i++)
+                // Update holds the same lock while it steps the physics and counts the throw.
+                lock (BEPUSpace)
                 {
-                    if (!Data.Dices[i].IsLocked)
+                    for (int i = 0; i < Data.Dices.Length; i++)
                     {
-                        // Applying the impulse at a point offset from the body centre adds spin as
-                        // well as push, so dice tumble rather than slide.
-                        Vector3 point = Data.Dices[i].BEPUEntity.Position;
-                        point.Z *= 1.7f;
+                        if (!Data.Dices[i].IsLocked)
+                        {
+                            // Applying the impulse at a point offset from the body centre adds spin as
+                            // well as push, so dice tumble rather than slide.
+                            Vector3 point = Data.Dices[i].BEPUEntity.Position;
+                            point.Z *= 1.7f;
 
-                        Data.Dices[i].BEPUEntity.ApplyImpulse(point, force);
+                            Data.Dices[i].BEPUEntity.ApplyImpulse(point, force);
+                        }
                     }
-                }
 
-                shakingState = EShakingState.SS_RUNNING;
+                    shakingState = EShakingState.SS_RUNNING;
+                }
             }
         }
         void FlickTest(GameTime gameTime)
@@ -412,6 +420,8 @@ namespace Dice3D
                         if (touch.State == TouchLocationState.Pressed && !Data.GUI.IsActiveArea((int)touch.Position.X, (int)touch.Position.Y))
                         {
                             firstLocation = touch;
+                            // A new drag starts from the press, not from where the last flick ended.
+                            previousLocation = currentLocation = touch;
                             flickState = EFlickState.FS_STARTED;
                         }
                         break;

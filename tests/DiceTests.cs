@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input.Touch;
+using Stubs;
 using Xunit;
 
 namespace Dice3D.Tests
@@ -48,6 +52,37 @@ namespace Dice3D.Tests
                 Assert.Equal(frequences, g.Data.Frequences);
                 Assert.Equal(g.Data.Dices.Sum(d => d.WinFaceIndex + 1), g.Data.Score);
             });
+
+            // A later drag with a single move to the left throws the dice to the left, whatever
+            // the last flick's moves were.
+            Assert.True(fixture.AllAtRest());
+            Vector2 at = new Vector2(600, 400), left = new Vector2(560, 400);
+            fixture.Do(g => MouseTouch.Touch(TouchLocationState.Pressed, at));
+            fixture.Do(g => MouseTouch.Touch(TouchLocationState.Moved, left));
+            fixture.Do(g => MouseTouch.Touch(TouchLocationState.Released, left));
+            Assert.All(fixture.Do(g => g.Data.Dices.Select(d => d.BEPUEntity.LinearVelocity).ToArray()),
+                v => Assert.True(v.X < 0 && Math.Abs(v.Y) < -v.X, v.ToString()));
+        }
+
+        [Fact]
+        public void TheBoxOfAModelTakesEachPartFromItsOwnPlaceInASharedVertexBuffer()
+        {
+            BoundingBox box = fixture.Do(g =>
+            {
+                VertexBuffer buffer = new VertexBuffer(g.GraphicsDevice, VertexPosition.VertexDeclaration, 4, BufferUsage.None);
+                buffer.SetData(new[] { new VertexPosition(new Vector3(0, 0, 0)), new VertexPosition(new Vector3(1, 1, 1)),
+                    new VertexPosition(new Vector3(4, 4, 4)), new VertexPosition(new Vector3(5, 5, 5)) });
+                List<ModelMeshPart> parts = new List<ModelMeshPart>
+                {
+                    new ModelMeshPart { VertexBuffer = buffer, VertexOffset = 0, NumVertices = 2 },
+                    new ModelMeshPart { VertexBuffer = buffer, VertexOffset = 2, NumVertices = 2 },
+                };
+                ModelBone bone = new ModelBone { Transform = Matrix.Identity };
+                ModelMesh mesh = new ModelMesh(g.GraphicsDevice, parts) { ParentBone = bone };
+                Model model = new Model(g.GraphicsDevice, new List<ModelBone> { bone }, new List<ModelMesh> { mesh }) { Root = bone };
+                return GameHelper.Instance.GetModelBB(model);
+            });
+            Assert.Equal(new BoundingBox(Vector3.Zero, new Vector3(5)), box);
         }
 
         [Fact]

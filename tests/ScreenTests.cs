@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
@@ -241,6 +242,22 @@ namespace Dice3D.Tests
                 Assert.Equal(1u, fresh.NoPlayers);
                 Assert.Equal(1u, fresh.NoDices);
                 Assert.Equal(0u, fresh.NoThrows);
+
+                // A file that ends after the current player keeps the counts that match the arrays.
+                GameData shortLoad = new GameData(g, "shortSave");
+                using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    using (BinaryWriter writer = new BinaryWriter(storage.CreateFile("shortSave")))
+                    {
+                        writer.Write(0u); writer.Write(5u); writer.Write(3u); writer.Write(2u); writer.Write(90f); writer.Write(2u);
+                    }
+                    shortLoad.Load();
+                    storage.DeleteFile("shortSave");
+                }
+                Assert.Equal(shortLoad.Players.Length, (int)shortLoad.NoPlayers);
+                Assert.Equal(shortLoad.Dices.Length, (int)shortLoad.NoDices);
+                Assert.Equal(shortLoad.initSize[shortLoad.NoDices - 1], shortLoad.DiceSize);
+                Assert.InRange(shortLoad.CurrentPLayer, 0u, shortLoad.NoPlayers - 1);
             });
         }
     }
