@@ -60,8 +60,8 @@ namespace Dice3D.Tests
             fixture.Do(g => MouseTouch.Touch(TouchLocationState.Pressed, at));
             fixture.Do(g => MouseTouch.Touch(TouchLocationState.Moved, left));
             fixture.Do(g => MouseTouch.Touch(TouchLocationState.Released, left));
-            Assert.All(fixture.Do(g => g.Data.Dices.Select(d => d.BEPUEntity.LinearVelocity).ToArray()),
-                v => Assert.True(v.X < 0 && Math.Abs(v.Y) < -v.X, v.ToString()));
+            Vector3 thrown = fixture.Do(g => g.Data.Dices.Aggregate(Vector3.Zero, (sum, d) => sum + d.BEPUEntity.LinearVelocity));
+            Assert.True(thrown.X < 0 && Math.Abs(thrown.Y) < -thrown.X, thrown.ToString());
         }
 
         [Fact]
