@@ -20,11 +20,6 @@ namespace Dice3D.Tests
             fixture.Ready();
         }
 
-        static bool Moving(MainGame g)
-        {
-            return g.Data.Dices.Any(d => d.BEPUEntity.LinearMomentum.Length() > 0.01f);
-        }
-
         [Fact]
         public void AFlickThrowsTheDiceAndTheRestingThrowIsCountedOnce()
         {
@@ -33,11 +28,11 @@ namespace Dice3D.Tests
             int[] frequences = fixture.Do(g => (int[])g.Data.Frequences.Clone());
 
             fixture.Flick();
-            Assert.True(fixture.Do(Moving));
+            Assert.True(fixture.Do(GameFixture.Moving));
             bool countedWhileMoving = false;
             Assert.True(fixture.WaitFor(g =>
             {
-                countedWhileMoving |= Moving(g) && g.Data.NoThrows != throws;
+                countedWhileMoving |= GameFixture.Moving(g) && g.Data.NoThrows != throws;
                 return g.Data.NoThrows != throws;
             }));
             fixture.Frames(30);
@@ -117,16 +112,16 @@ namespace Dice3D.Tests
         {
             fixture.Do(g => g.Data.GameAccelerometer.Raise(0.05, 0, -1));
             fixture.Frames(10);
-            Assert.False(fixture.Do(Moving));
+            Assert.False(fixture.Do(GameFixture.Moving));
 
             fixture.Do(g => g.Data.GUI.frame = EFrame.F_MENU);
             fixture.Do(g => g.Data.GameAccelerometer.Raise(0, -1, -1));
             fixture.Frames(10);
-            Assert.False(fixture.Do(Moving));
+            Assert.False(fixture.Do(GameFixture.Moving));
 
             fixture.Do(g => g.Data.GUI.frame = EFrame.F_GAME);
             fixture.Do(g => g.Data.GameAccelerometer.Raise(0, 1, -1));
-            Assert.True(fixture.WaitFor(Moving, 2));
+            Assert.True(fixture.WaitFor(GameFixture.Moving, 2));
         }
 
         [Fact]

@@ -101,9 +101,15 @@ namespace Dice3D.Tests
             Assert.True(AllAtRest());
         }
 
+        /// <summary>Whether any die moves, as the game's throw count judges it.</summary>
+        public static bool Moving(MainGame g)
+        {
+            return g.Data.Dices.Any(d => d.BEPUEntity.LinearMomentum.Length() > 0.01f);
+        }
+
         public bool AllAtRest()
         {
-            return WaitFor(g => Array.TrueForAll(g.Data.Dices, d => d.BEPUEntity.LinearMomentum.Length() <= 0.01f));
+            return WaitFor(g => !Moving(g));
         }
 
         public void Tap(Vector2 at)

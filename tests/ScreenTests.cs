@@ -128,7 +128,7 @@ namespace Dice3D.Tests
             Assert.False(die.IsLocked);
             fixture.Do(g => g.Data.GameAccelerometer.Raise(0, 1, -1));
             fixture.Frames(10);
-            Assert.False(fixture.Do(g => g.Data.Dices.Any(d => d.BEPUEntity.LinearMomentum.Length() > 0.01f)));
+            Assert.False(fixture.Do(GameFixture.Moving));
 
             fixture.Tap(MenuButton);
             fixture.Tap(LockYes);
@@ -191,7 +191,7 @@ namespace Dice3D.Tests
         {
             fixture.Do(g => g.Data.NoThrowsTrial = 30);
             fixture.Flick();
-            Assert.True(fixture.Do(g => g.Data.Dices.Any(d => d.BEPUEntity.LinearMomentum.Length() > 0.01f)));
+            Assert.True(fixture.Do(GameFixture.Moving));
             Assert.True(fixture.WaitFor(g => g.Data.NoThrowsTrial == 31 && g.PromptMessageVisible));
             fixture.Frames(15);
             Assert.True(fixture.AllAtRest());
