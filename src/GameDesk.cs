@@ -175,20 +175,20 @@ namespace Dice3D
 
             // Each edge is tinted by its own bit in Hit, so several edges can light at once.
             spriteBatch.Draw(borderTexture, new Rectangle(0, 0, 64, 480), new Rectangle(0, 0, 64, 64),
-                            ((byte)Hit & (byte)EHit.H_LEFT) > 0 ? hitColor : noHitColor);
+                            (Hit & EHit.H_LEFT) > 0 ? hitColor : noHitColor);
 
             spriteBatch.Draw(borderTexture, new Rectangle(736, 0, 64, 480), new Rectangle(0, 0, 64, 64),
-                            ((byte)Hit & (byte)EHit.H_RIGHT) > 0 ? hitColor : noHitColor, 0, new Vector2(0, 0),
+                            (Hit & EHit.H_RIGHT) > 0 ? hitColor : noHitColor, 0, new Vector2(0, 0),
                              SpriteEffects.FlipHorizontally, 0);
 
             // The bottom and top strips are 800 long and rotated a quarter turn about their corner
             // to run along the horizontal edges.
             spriteBatch.Draw(borderTexture, new Rectangle(800, 0, 64, 800), new Rectangle(0, 0, 64, 64),
-                            ((byte)Hit & (byte)EHit.H_BOTTOM) > 0 ? hitColor : noHitColor,
+                            (Hit & EHit.H_BOTTOM) > 0 ? hitColor : noHitColor,
                              MathHelper.PiOver2, new Vector2(0, 0), SpriteEffects.None, 0);
 
             spriteBatch.Draw(borderTexture, new Rectangle(0, 480, 64, 800), new Rectangle(0, 0, 64, 64),
-                            ((byte)Hit & (byte)EHit.H_TOP) > 0 ? hitColor : noHitColor,
+                            (Hit & EHit.H_TOP) > 0 ? hitColor : noHitColor,
                              -MathHelper.PiOver2, new Vector2(0, 0), SpriteEffects.None, 0);
 
             spriteBatch.End();

@@ -282,7 +282,7 @@ namespace Dice3D
             // then the division gives infinities.
             float s = (float)Math.Sqrt((1.0f + d) * 2.0f);
 
-            return new Quaternion((float)(c.X / s), (float)(c.Y / s), (float)(c.Z / s), (float)(s / 2.0f));
+            return new Quaternion(c.X / s, c.Y / s, c.Z / s, s / 2.0f);
         }
         ///funkcja sprawdzająca czy flota równa się val - epsilon i val + epsilon
         public bool FloatEqualityTest(float x, float val, float epsilon)

@@ -179,7 +179,7 @@ namespace Dice3D
                     GraphicsDevice.Clear(Color.White);
                     spriteBatch.Begin();
                     spriteBatch.Draw(GameHelper.Instance.Textures["SSTexture"],
-                        new Rectangle(0, 0, (int)800, (int)480),
+                        new Rectangle(0, 0, 800, 480),
                         new Rectangle(0, 0, 800, 480),
                         Color.White, 0, new Vector2(0, 0), SpriteEffects.None, 0);
                     spriteBatch.End();
@@ -387,7 +387,7 @@ namespace Dice3D
                 Vector3 force = new Vector3(
                     accelerometerVector.X * accelerometerFactor,
                     accelerometerVector.Y * accelerometerFactor,
-                    (float)-100);
+                    -100);
                 // Update holds the same lock while it steps the physics and counts the throw.
                 lock (BEPUSpace)
                 {

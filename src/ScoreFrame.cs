@@ -177,7 +177,7 @@ namespace Dice3D
                 // Bar length is score/best times the free width; with 40 of a best 80 and 200 px
                 // free, the bar is 100 px. When the best score is zero or less, every bar is full
                 // width, which avoids dividing by zero.
-                progressSize[i] = highestScore > 0 ? (int)(((float)(mainGame.Data.Players[i].Score) / highestScore) * totalSize) : (int)totalSize;
+                progressSize[i] = highestScore > 0 ? (int)(mainGame.Data.Players[i].Score / highestScore * totalSize) : (int)totalSize;
             }
         }
     }
