@@ -106,8 +106,6 @@ namespace Dice3D
         /// </summary>
         public void DrawAreas()
         {
-            MainGame mainGame = Game as MainGame;
-
             // Draws each active rectangle with the translucent "GUIpanel" texture, which
             // GameGUI.LoadContent creates; calling this before that, or before FrameInit sets
             // activeAreas, fails.

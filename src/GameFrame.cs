@@ -50,8 +50,6 @@ namespace Dice3D
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
-            MainGame mainGame = Game as MainGame;
-
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
             spriteBatch.Draw(GameHelper.Instance.Textures["GUI1"], panelArea,Color.White);
